@@ -12,7 +12,7 @@ namespace BelteRia;
 
 public partial class GameAccountWindow : Window
 {
-    public enum Game { Metin2, Aura }
+    public enum Game { Metin2, Aura, Echo }
 
     private readonly Game _game;
     private readonly Uri _uri;
@@ -23,12 +23,13 @@ public partial class GameAccountWindow : Window
         InitializeComponent();
         _game = game;
         var isMetin = game == Game.Metin2;
+        var isEcho = game == Game.Echo;
         _uri = new Uri(isMetin
             ? "https://203.0.113.10:8443/api/metin2/register"
-            : "https://203.0.113.10:8443/api/aura/register");
+            : isEcho ? "https://203.0.113.10:8443/api/echo/register" : "https://203.0.113.10:8443/api/aura/register");
 
-        Title = isMetin ? "Criar conta Metin2" : "Criar conta Aura Kingdom";
-        GameTitle.Text = isMetin ? "METIN2" : "AURA KINGDOM";
+        Title = isMetin ? "Criar conta Metin2" : isEcho ? "Criar conta Echo of Soul" : "Criar conta Aura Kingdom";
+        GameTitle.Text = isMetin ? "METIN2" : isEcho ? "ECHO OF SOUL" : "AURA KINGDOM";
         LoginHelp.Text = isMetin ? "Login (4 a 30 letras, números ou _)" : "Login (4 a 20 letras ou números)";
         PasswordHelp.Text = isMetin ? "Senha (8 a 16 caracteres)" : "Senha (8 a 20 letras ou números)";
         LoginInput.MaxLength = isMetin ? 30 : 20;
@@ -36,7 +37,7 @@ public partial class GameAccountWindow : Window
         ConfirmInput.MaxLength = isMetin ? 16 : 20;
         EmailInput.MaxLength = 64;
         EmailLabel.Visibility = EmailInput.Visibility = isMetin ? Visibility.Visible : Visibility.Collapsed;
-        CreateButton.Content = isMetin ? "CRIAR CONTA METIN2" : "CRIAR CONTA AURA";
+        CreateButton.Content = isMetin ? "CRIAR CONTA METIN2" : isEcho ? "CRIAR CONTA ECHO" : "CRIAR CONTA AURA";
     }
 
     private async void CreateButton_Click(object sender, RoutedEventArgs e)
