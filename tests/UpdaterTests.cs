@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO.Compression;
+using System.Runtime.Versioning;
 using Xunit;
 
 namespace BelteRia.Tests;
@@ -33,6 +34,7 @@ public class UpdaterTests : IDisposable
     }
 
     [Fact]
+    [UnsupportedOSPlatform("windows")]
     public void UpdateReplacesFilesAndStartsTheLauncherInItsFolder()
     {
         var appDir = Directory.CreateDirectory(Path.Combine(_root, "app")).FullName;
