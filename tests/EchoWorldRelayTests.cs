@@ -28,9 +28,9 @@ public class EchoWorldRelayTests
             await client.ConnectAsync(IPAddress.Loopback, PortOf(world));
             await client.GetStream().WriteAsync(Encoding.ASCII.GetBytes("ping"));
 
-            using var accepted = await world.AcceptTcpClientAsync();
+            using var accepted = await world.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(10));
             var buffer = new byte[4];
-            await accepted.GetStream().ReadExactlyAsync(buffer);
+            await accepted.GetStream().ReadExactlyAsync(buffer).AsTask().WaitAsync(TimeSpan.FromSeconds(10));
             Assert.Equal("ping", Encoding.ASCII.GetString(buffer));
             await accepted.GetStream().WriteAsync(Encoding.ASCII.GetBytes("pong"));
 
