@@ -121,6 +121,11 @@ public class ArchiveGameInstallerTests : IDisposable
     {
         var url = ServeManifest("echo", _zip);
         await _installer.LoadManifestAsync(url, CachePath, "echo");
+
+        // A cache that cannot be written still gives the manifest just fetched, not the old copy.
+        Directory.CreateDirectory(CachePath + ".tmp");
+        var newSha256 = Sha256(new byte[1]);
+        Assert.Equal(newSha256, (await _installer.LoadManifestAsync(ServeManifest("echo", _zip, newSha256), CachePath, "echo")).Parts[0].Sha256);
         _server.Close();
         Assert.Single((await _installer.LoadManifestAsync(url, CachePath, "echo")).Parts);
 

@@ -22,7 +22,7 @@ public class UpdaterTests : IDisposable
             psi.ArgumentList.Add(arg);
         using var process = Process.Start(psi)!;
         var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-        Assert.True(process.WaitForExit(60000));
+        Assert.True(process.WaitForExit(120000));
         return (process.ExitCode, output);
     }
 
@@ -72,5 +72,13 @@ public class UpdaterTests : IDisposable
 
         Assert.Equal(1, RunUpdater(ExitedPid(), Path.Combine(_root, "missing.zip"), _root, "BelteRia.exe").ExitCode);
         Assert.Contains("Update failed", File.ReadAllText(Path.Combine(_root, "launcher-update.log")));
+
+        // The launcher (here, this test's own process) is still running after the wait: nothing is replaced.
+        var zip = Path.Combine(_root, "BelteRia.zip");
+        using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            archive.CreateEntry("BelteRia.dll");
+        Assert.Equal(1, RunUpdater(Environment.ProcessId.ToString(), zip, _root, "BelteRia.exe").ExitCode);
+        Assert.False(File.Exists(Path.Combine(_root, "BelteRia.dll")));
+        Assert.True(File.Exists(zip));
     }
 }

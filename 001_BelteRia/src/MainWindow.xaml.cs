@@ -487,9 +487,14 @@ public partial class MainWindow : Window
             _manifest = doc.Files;
 
             // Cache local: se a internet cair depois, ainda pode usar o manifest recebido.
-            var tmpManifest = _manifestPath + ".tmp";
-            await File.WriteAllTextAsync(tmpManifest, json);
-            File.Move(tmpManifest, _manifestPath, true);
+            // A cache that cannot be written does not replace the fresh manifest with the old one.
+            try
+            {
+                var tmpManifest = _manifestPath + ".tmp";
+                await File.WriteAllTextAsync(tmpManifest, json);
+                File.Move(tmpManifest, _manifestPath, true);
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
 
             if (!string.IsNullOrWhiteSpace(doc.Version))
                 VersionText.Text = doc.Version;

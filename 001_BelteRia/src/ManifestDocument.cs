@@ -91,10 +91,15 @@ public sealed class ArchiveGameInstaller
                 var json = await Http.GetStringAsync(manifestUrl);
                 var manifest = ParseManifest(json, gameKey);
                 // The copy is written only after the document was accepted, so it never holds a
-                // manifest that would be refused.
-                var tmpManifest = cachePath + ".tmp";
-                await File.WriteAllTextAsync(tmpManifest, json);
-                File.Move(tmpManifest, cachePath, true);
+                // manifest that would be refused. A copy that cannot be written does not replace
+                // the fresh manifest with the old one.
+                try
+                {
+                    var tmpManifest = cachePath + ".tmp";
+                    await File.WriteAllTextAsync(tmpManifest, json);
+                    File.Move(tmpManifest, cachePath, true);
+                }
+                catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
                 return manifest;
             }
             catch (Exception ex)

@@ -18,20 +18,23 @@ internal class Program
         var exeName = args[3];
 
         var log = Path.Combine(appDir, "launcher-update.log");
+        var stage = Path.Combine(Path.GetTempPath(), "BelteRiaStage_" + Guid.NewGuid().ToString("N"));
 
         try
         {
             File.AppendAllText(log, $"[{DateTime.Now:O}] Update start\n");
+            var parentExited = true;
             try
             {
                 using var p = Process.GetProcessById(parentPid);
-                p.WaitForExit(60000);
+                parentExited = p.WaitForExit(60000);
             }
             catch { }
+            // Files still in use by the launcher must not be overwritten.
+            if (!parentExited) throw new TimeoutException("Launcher did not exit within 60 s.");
 
             Thread.Sleep(700);
 
-            var stage = Path.Combine(Path.GetTempPath(), "BelteRiaStage_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(stage);
 
             ZipFile.ExtractToDirectory(zipPath, stage, true);
@@ -69,6 +72,7 @@ internal class Program
                 File.AppendAllText(log, $"[{DateTime.Now:O}] Update failed: {ex}\n");
             }
             catch { }
+            try { Directory.Delete(stage, true); } catch { }
             return 1;
         }
     }
