@@ -77,7 +77,7 @@ public partial class MainWindow : Window
         GameSwitchStrip.Visibility = Visibility.Visible;
         EosContentOverlay.Visibility = Visibility.Collapsed;
         AuraContentOverlay.Visibility = Visibility.Collapsed;
-        EosStatusOverlay.Visibility = Visibility.Collapsed;
+        ArchiveStatusOverlay.Visibility = Visibility.Collapsed;
         MetinRegisterButton.Visibility = Visibility.Visible;
         SelectedGameText.Text = "Metin2 • Brarazo";
         VerifyButton.IsEnabled = true;
@@ -114,7 +114,7 @@ public partial class MainWindow : Window
         GameSwitchStrip.Visibility = Visibility.Visible;
         EosContentOverlay.Visibility = Visibility.Visible;
         AuraContentOverlay.Visibility = Visibility.Collapsed;
-        EosStatusOverlay.Visibility = Visibility.Visible;
+        ArchiveStatusOverlay.Visibility = Visibility.Visible;
         MetinRegisterButton.Visibility = Visibility.Collapsed;
         ArchiveRegisterButton.Content = "CRIAR CONTA ECHO";
         ArchiveRegisterButton.Visibility = Visibility.Visible;
@@ -139,7 +139,7 @@ public partial class MainWindow : Window
         GameSwitchStrip.Visibility = Visibility.Visible;
         EosContentOverlay.Visibility = Visibility.Collapsed;
         AuraContentOverlay.Visibility = Visibility.Visible;
-        EosStatusOverlay.Visibility = Visibility.Visible;
+        ArchiveStatusOverlay.Visibility = Visibility.Visible;
         MetinRegisterButton.Visibility = Visibility.Collapsed;
         ArchiveRegisterButton.Content = "CRIAR CONTA AURA";
         ArchiveRegisterButton.Visibility = Visibility.Visible;
@@ -191,7 +191,7 @@ public partial class MainWindow : Window
         window.ShowDialog();
     }
 
-    private void LocateEos_Click(object sender, RoutedEventArgs e)
+    private void LocateArchive_Click(object sender, RoutedEventArgs e)
     {
         var isEos = _selectedGame == GameChoice.EchoOfSoul;
         var dialog = new Microsoft.Win32.OpenFileDialog
@@ -409,20 +409,20 @@ public partial class MainWindow : Window
             var directory = isEos ? EosGameDir : AuraGameDir;
             var executable = File.Exists(isEos ? EosExe : AuraExe);
             var marker = File.Exists(isEos ? Path.Combine(directory, "System", "SBGameDataScript.u") : Path.Combine(directory, "connect.ini"));
-            EosPathText.Text = directory;
-            EosConnectionText.Text = isEos ? _settings.EosHost + "  •  login " + _settings.EosLoginHost : "203.0.113.10:6543";
-            EosStatusText.Text = executable && marker ? "CLIENTE LOCALIZADO" : "AINDA NÃO INSTALADO";
+            ArchivePathText.Text = directory;
+            ArchiveConnectionText.Text = isEos ? _settings.EosHost + "  •  login " + _settings.EosLoginHost : "203.0.113.10:6543";
+            ArchiveStatusText.Text = executable && marker ? "CLIENTE LOCALIZADO" : "AINDA NÃO INSTALADO";
             ArchiveInstallButton.Content = executable && marker ? "VERIFICAR E REPARAR" : "BAIXAR JOGO";
             ArchiveProgressText.Text = executable && marker ? "Cliente encontrado. Verifique os arquivos se necessário." : "Clique BAIXAR JOGO para instalar automaticamente.";
-            EosStatusText.Foreground = executable && marker ? System.Windows.Media.Brushes.LightGreen : System.Windows.Media.Brushes.OrangeRed;
+            ArchiveStatusText.Foreground = executable && marker ? System.Windows.Media.Brushes.LightGreen : System.Windows.Media.Brushes.OrangeRed;
             // Play is enabled only when both the executable and the marker file exist. Play_Click
             // relies on this flag as its readiness check for archive games.
             PlayButton.IsEnabled = executable && marker;
         }
         catch (Exception ex)
         {
-            EosStatusText.Text = "CONFIGURAÇÃO INVÁLIDA";
-            EosPathText.Text = ex.Message;
+            ArchiveStatusText.Text = "CONFIGURAÇÃO INVÁLIDA";
+            ArchivePathText.Text = ex.Message;
             PlayButton.IsEnabled = false;
         }
     }
@@ -531,7 +531,7 @@ public partial class MainWindow : Window
     {
         if (_busy || !IsArchiveGame) return false;
         _busy = true; VerifyButton.IsEnabled = RepairButton.IsEnabled = ArchiveInstallButton.IsEnabled = PlayButton.IsEnabled = false;
-        EosStatusText.Text = "VERIFICANDO"; ArchiveProgressBar.Value = 0; ArchiveProgressText.Text = "Consultando manifesto do jogo...";
+        ArchiveStatusText.Text = "VERIFICANDO"; ArchiveProgressBar.Value = 0; ArchiveProgressText.Text = "Consultando manifesto do jogo...";
         try
         {
             var key = SelectedArchiveGameKey;
@@ -544,13 +544,13 @@ public partial class MainWindow : Window
             _badArchiveParts = await _archiveInstaller.VerifyAsync(_archiveManifest, SelectedArchiveGameDir, progress);
             if (_badArchiveParts.Count == 0)
             {
-                EosStatusText.Text = "CLIENTE ÍNTEGRO";
+                ArchiveStatusText.Text = "CLIENTE ÍNTEGRO";
                 ArchiveProgressText.Text = "Todos os arquivos conferidos.";
                 ArchiveProgressBar.Value = 100;
                 PlayButton.IsEnabled = true;
                 return true;
             }
-            EosStatusText.Text = "REPARO NECESSÁRIO";
+            ArchiveStatusText.Text = "REPARO NECESSÁRIO";
             var gb = _badArchiveParts.Sum(part => part.Size) / 1024.0 / 1024.0 / 1024.0;
             ArchiveProgressText.Text = $"{_badArchiveParts.Count} pacote(s), {gb:0.0} GB. Clique BAIXAR JOGO ou REPARAR.";
             return false;
@@ -561,7 +561,7 @@ public partial class MainWindow : Window
             // reuse and must verify again.
             _archiveManifest = null;
             _badArchiveParts.Clear();
-            EosStatusText.Text = "FALHA NA VERIFICAÇÃO";
+            ArchiveStatusText.Text = "FALHA NA VERIFICAÇÃO";
             ArchiveProgressText.Text = ex.Message;
             return false;
         }
@@ -582,16 +582,16 @@ public partial class MainWindow : Window
             if (await VerifyArchiveGameAsync() || _archiveManifest == null || _badArchiveParts.Count == 0) return;
         }
         _busy = true; VerifyButton.IsEnabled = RepairButton.IsEnabled = ArchiveInstallButton.IsEnabled = PlayButton.IsEnabled = false;
-        EosStatusText.Text = "BAIXANDO CLIENTE"; ArchiveProgressBar.Value = 0; ArchiveProgressText.Text = "Iniciando download dos pacotes...";
+        ArchiveStatusText.Text = "BAIXANDO CLIENTE"; ArchiveProgressBar.Value = 0; ArchiveProgressText.Text = "Iniciando download dos pacotes...";
         try
         {
             // Progress reports with a zero percent change only the text. This keeps the bar from
             // jumping back while a part is in a stage that reports no percentage.
             var progress = new Progress<ArchiveGameProgress>(item => { if (item.Percent > 0) ArchiveProgressBar.Value = item.Percent; ArchiveProgressText.Text = item.Status; });
             await _archiveInstaller.RepairAsync(_badArchiveParts, SelectedArchiveBaseUrl, SelectedArchiveGameDir, progress);
-            _badArchiveParts.Clear(); RefreshArchiveStatus(); EosStatusText.Text = "CLIENTE INSTALADO"; ArchiveProgressBar.Value = 100; ArchiveProgressText.Text = "Instalação concluída. Clique JOGAR ou VERIFICAR.";
+            _badArchiveParts.Clear(); RefreshArchiveStatus(); ArchiveStatusText.Text = "CLIENTE INSTALADO"; ArchiveProgressBar.Value = 100; ArchiveProgressText.Text = "Instalação concluída. Clique JOGAR ou VERIFICAR.";
         }
-        catch (Exception ex) { EosStatusText.Text = "FALHA NO REPARO"; ArchiveProgressText.Text = ex.Message; }
+        catch (Exception ex) { ArchiveStatusText.Text = "FALHA NO REPARO"; ArchiveProgressText.Text = ex.Message; }
         finally { _busy = false; VerifyButton.IsEnabled = RepairButton.IsEnabled = ArchiveInstallButton.IsEnabled = true; }
     }
 
