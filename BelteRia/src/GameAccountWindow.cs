@@ -54,8 +54,8 @@ public partial class GameAccountWindow : Window
             ShowResult("Login fora do formato permitido.", true);
             return;
         }
-        // Metin2 only limits password length (any characters, 8 to 16); Aura also restricts it to
-        // ASCII letters and digits, 8 to 20.
+        // Metin2 only limits password length (any characters, 8 to 16); Aura and Echo also restrict it
+        // to ASCII letters and digits, 8 to 20.
         if (!(isMetin ? password.Length is >= 8 and <= 16 : Regex.IsMatch(password, "^[A-Za-z0-9]{8,20}$")))
         {
             ShowResult("Senha fora do formato permitido.", true);
@@ -66,7 +66,7 @@ public partial class GameAccountWindow : Window
             ShowResult("As senhas não conferem.", true);
             return;
         }
-        // E-mail is checked only for Metin2, where the field is visible; Aura sends null instead.
+        // E-mail is checked only for Metin2, where the field is visible; Aura and Echo send null.
         if (isMetin && (email.Length is < 3 or > 64 || !Regex.IsMatch(email, @"^[^\s@]+@[^\s@]+\.[^\s@]+$")))
         {
             ShowResult("Informe um e-mail válido.", true);
