@@ -49,8 +49,7 @@ internal class Program
             {
                 var rel = Path.GetRelativePath(stage, file);
                 var dest = Path.Combine(appDir, rel);
-                var destDir = Path.GetDirectoryName(dest)!;
-                Directory.CreateDirectory(destDir);
+                Directory.CreateDirectory(Path.GetDirectoryName(dest)!);
                 File.Copy(file, dest, true);
             }
 
